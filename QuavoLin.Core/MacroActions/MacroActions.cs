@@ -1,0 +1,168 @@
+using System.Drawing;
+using System.Linq;
+using QuavoLin.Core.Abstracts;
+using QuavoLin.Core.Core.Helpers;
+using QuavoLin.Core.Enums;
+using QuavoLin.CSInputs.Enums;
+
+namespace QuavoLin.Core.MacroActions
+{
+    public class MouseMoveAction : IMacroAction
+    {
+        public string ActionName => "Move";
+        public EActionTypes ActionType => EActionTypes.MoveMouse;
+
+        public MousePositioning MouseMoveMethod { get; set; }
+        public Point MousePos { get; set; }
+
+        public object Clone() => MemberwiseClone();
+    }
+
+    public class MouseKeyAction : IMacroAction
+    {
+        public string ActionName => "Mouse";
+        public EActionTypes ActionType => EActionTypes.MouseButton;
+
+        public MouseKeys MouseKey { get; set; }
+        public EKeyPressMethods KeyMethod { get; set; }
+        public short ScrollAmount { get; set; } = 60;
+        public EModifierKeys[] ModifierKeys { get; set; }
+        /// <summary>
+        /// A relative move of (0, 0) means the cursor stays where it is.
+        /// </summary>
+        public MousePositioning MouseMoveMethod { get; set; } = MousePositioning.Relative;
+        public Point MousePos { get; set; }
+        public string Error { get; set; }
+
+        public object Clone()
+        {
+            var clone = (MouseKeyAction)MemberwiseClone();
+            clone.ModifierKeys = ModifierKeys?.ToArray();
+            return clone;
+        }
+    }
+
+    public class KeyboardKeyAction : IMacroAction
+    {
+        public string ActionName => "Keyboard";
+        public EActionTypes ActionType => EActionTypes.KeyboardKey;
+
+        public KeyboardKeys KeyboardKey { get; set; }
+        public EKeyPressMethods KeyMethod { get; set; }
+        public EModifierKeys[] ModifierKeys { get; set; }
+        public string Error { get; set; }
+
+        public object Clone()
+        {
+            var clone = (KeyboardKeyAction)MemberwiseClone();
+            clone.ModifierKeys = ModifierKeys?.ToArray();
+            return clone;
+        }
+    }
+
+    public class WaitAction : IMacroAction
+    {
+        public string ActionName => "Wait";
+        public EActionTypes ActionType => EActionTypes.Wait;
+
+        public int SleepAmount { get; set; }
+        public int SleepAmount2 { get; set; }
+        /// <summary>
+        /// Waits a random amount between SleepAmount and SleepAmount2.
+        /// </summary>
+        public bool UseRange { get; set; }
+
+        public object Clone() => MemberwiseClone();
+    }
+
+    public class TextAction : IMacroAction
+    {
+        public string ActionName => "Text";
+        public EActionTypes ActionType => EActionTypes.Text;
+
+        public string Text { get; set; }
+
+        public object Clone() => MemberwiseClone();
+    }
+
+    public class ActionGroupAction : IMacroAction
+    {
+        public string ActionName => "Group";
+        public EActionTypes ActionType => EActionTypes.ActionGroup;
+
+        public IMacroAction[] Actions { get; set; } = new IMacroAction[0];
+        /// <summary>
+        /// 0 repeats the group until the macro stops.
+        /// </summary>
+        public int LoopCount { get; set; } = 1;
+        public string GroupName { get; set; }
+
+        public object Clone()
+        {
+            var clone = (ActionGroupAction)MemberwiseClone();
+            clone.Actions = Actions?.Select(t => (IMacroAction)t?.Clone()).ToArray();
+            return clone;
+        }
+    }
+
+    public class WaitForColorAction : IMacroAction
+    {
+        public string ActionName => "WaitForColor";
+        public EActionTypes ActionType => EActionTypes.WaitForColor;
+
+        public Color Color { get; set; }
+        public string ColorString => Utilities.ColorToHex(Color);
+        public Point Pos { get; set; }
+        public bool UseCursorPosition { get; set; }
+        public int ColorTolerance { get; set; } = 5;
+        public EColorTriggerMethods ColorMatchMethod { get; set; }
+
+        public object Clone() => MemberwiseClone();
+
+        public override string ToString() =>
+            $"Wait until the color at {(UseCursorPosition ? "the cursor" : $"({Pos.X}, {Pos.Y})")} "
+            + (ColorMatchMethod == EColorTriggerMethods.ColorMatches ? "matches " : "differs from ") + ColorString;
+    }
+
+    public class FindImageAction : IMacroAction
+    {
+        public string ActionName => "FindImage";
+        public EActionTypes ActionType => EActionTypes.FindImage;
+
+        private string imageBase64;
+        public string ImageBase64
+        {
+            get { return imageBase64; }
+            set
+            {
+                imageBase64 = value;
+                TargetCachedImage = value == null ? null : new CachedImage(ImageHelper.BitmapFromBase64(value));
+            }
+        }
+        public CachedImage TargetCachedImage { get; private set; }
+        public Point SearchAreaPosition { get; set; }
+        public Point SearchAreaSize { get; set; }
+        /// <summary>
+        /// Share of the image's pixels that must match, 0 to 1.
+        /// </summary>
+        public double MatchThreshold { get; set; } = 0.85;
+        /// <summary>
+        /// Largest difference per colour channel that still counts as a match.
+        /// </summary>
+        public byte MatchTolerance { get; set; } = 25;
+        /// <summary>
+        /// 0 moves the cursor to the image, 1 clicks it.
+        /// </summary>
+        public int ImageFoundOption { get; set; }
+        /// <summary>
+        /// 0 continues with the next action, 1 stops the run.
+        /// </summary>
+        public int ImageNotFoundOption { get; set; }
+
+        public object Clone() => MemberwiseClone();
+
+        public override string ToString() =>
+            $"Find image in ({SearchAreaPosition.X}, {SearchAreaPosition.Y}) {SearchAreaSize.X}x{SearchAreaSize.Y}, then "
+            + (ImageFoundOption == 0 ? "move to it" : "click it");
+    }
+}
