@@ -15,10 +15,27 @@ namespace QuavoLin.Core
 
         public static InputListener InputListener { get; } = new InputListener();
 
+        private static bool isEnable;
+
         /// <summary>
-        /// The global macro switch: no trigger fires while it is off.
+        /// The global macro switch: no trigger fires while it is off, and switching it off stops
+        /// every run.
         /// </summary>
-        public static bool IsEnable { get; set; }
+        public static bool IsEnable
+        {
+            get { return isEnable; }
+            set
+            {
+                if (isEnable == value) return;
+                isEnable = value;
+                IsEnableChanged?.Invoke(value);
+            }
+        }
+
+        /// <summary>
+        /// Raised with the new value each time IsEnable changes.
+        /// </summary>
+        public static event Action<bool> IsEnableChanged;
 
         /// <summary>
         /// Largest height of the action editor; the app sets it to the screen's work area.

@@ -30,6 +30,9 @@ namespace QuavoLin.Core
         [DllImport("gdi32.dll")]
         internal static extern uint GetPixel(IntPtr hdc, int x, int y);
 
+        [DllImport("winmm.dll")]
+        internal static extern uint timeBeginPeriod(uint uPeriod);
+
         [DllImport("shell32.dll")]
         internal static extern void SHChangeNotify(int wEventId, uint uFlags, IntPtr dwItem1, IntPtr dwItem2);
     }

@@ -143,6 +143,34 @@ namespace QuavoLin.Core
             return modifiers.ToArray();
         }
 
+        /// <summary>
+        /// Whether the modifiers held are exactly the wanted ones, in any order; null wants none.
+        /// </summary>
+        public static bool ModifiersMatch(EModifierKeys[] held, EModifierKeys[] wanted) =>
+            new HashSet<EModifierKeys>(held).SetEquals(wanted ?? new EModifierKeys[0]);
+
+        /// <summary>
+        /// Whether no colour channel differs by more than tolerance percent of 255 (a tolerance of 5
+        /// needs a 95% match).
+        /// </summary>
+        public static bool ColorMatches(Color a, Color b, int tolerance) =>
+            Math.Abs(a.R - b.R) * 100 <= tolerance * 255
+            && Math.Abs(a.G - b.G) * 100 <= tolerance * 255
+            && Math.Abs(a.B - b.B) * 100 <= tolerance * 255;
+
+        #endregion
+
+        #region Timing
+
+        /// <summary>
+        /// Raises the system timer resolution to 1 ms for the rest of the process when the
+        /// PrecisionBoost setting is on. The app calls it once at start, after loading the settings.
+        /// </summary>
+        public static void ApplyPrecisionBoost()
+        {
+            if (AppSettings.Settings.PrecisionBoost) NativeMethods.timeBeginPeriod(1);
+        }
+
         #endregion
 
         #region AMC scripts

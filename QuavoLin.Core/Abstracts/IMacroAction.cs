@@ -1,5 +1,6 @@
 using System;
 using QuavoLin.Core.Enums;
+using QuavoLin.Core.MacroActions;
 
 namespace QuavoLin.Core.Abstracts
 {
@@ -10,5 +11,10 @@ namespace QuavoLin.Core.Abstracts
         /// </summary>
         string ActionName { get; }
         EActionTypes ActionType { get; }
+
+        /// <summary>
+        /// Performs the action on the run's thread; returns early when the run stops.
+        /// </summary>
+        void Run(MacroRun run);
     }
 }

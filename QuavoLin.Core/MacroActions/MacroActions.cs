@@ -4,6 +4,7 @@ using QuavoLin.Core.Abstracts;
 using QuavoLin.Core.Core.Helpers;
 using QuavoLin.Core.Enums;
 using QuavoLin.CSInputs.Enums;
+using QuavoLin.CSInputs.SendInputs;
 
 namespace QuavoLin.Core.MacroActions
 {
@@ -16,6 +17,8 @@ namespace QuavoLin.Core.MacroActions
         public Point MousePos { get; set; }
 
         public object Clone() => MemberwiseClone();
+
+        public void Run(MacroRun run) => run.Send(InputSender.Move(MousePos.X, MousePos.Y, MouseMoveMethod == MousePositioning.Absolute));
     }
 
     public class MouseKeyAction : IMacroAction
@@ -40,6 +43,13 @@ namespace QuavoLin.Core.MacroActions
             clone.ModifierKeys = ModifierKeys?.ToArray();
             return clone;
         }
+
+        public void Run(MacroRun run)
+        {
+            if (MouseMoveMethod == MousePositioning.Absolute || MousePos != Point.Empty)
+                run.Send(InputSender.Move(MousePos.X, MousePos.Y, MouseMoveMethod == MousePositioning.Absolute));
+            run.SendKey(KeyMethod, ModifierKeys, up => InputSender.MouseKey(MouseKey, up, ScrollAmount));
+        }
     }
 
     public class KeyboardKeyAction : IMacroAction
@@ -58,6 +68,8 @@ namespace QuavoLin.Core.MacroActions
             clone.ModifierKeys = ModifierKeys?.ToArray();
             return clone;
         }
+
+        public void Run(MacroRun run) => run.SendKey(KeyMethod, ModifierKeys, up => new[] { InputSender.Key(KeyboardKey, up) });
     }
 
     public class WaitAction : IMacroAction
@@ -73,6 +85,14 @@ namespace QuavoLin.Core.MacroActions
         public bool UseRange { get; set; }
 
         public object Clone() => MemberwiseClone();
+
+        public void Run(MacroRun run) => run.Wait(NextSleepAmount());
+
+        /// <summary>
+        /// SleepAmount, or with UseRange a random amount from SleepAmount to SleepAmount2, both
+        /// included.
+        /// </summary>
+        internal int NextSleepAmount() => UseRange ? MacroRun.RandomBetween(SleepAmount, SleepAmount2) : SleepAmount;
     }
 
     public class TextAction : IMacroAction
@@ -83,6 +103,15 @@ namespace QuavoLin.Core.MacroActions
         public string Text { get; set; }
 
         public object Clone() => MemberwiseClone();
+
+        /// <summary>
+        /// Types each character as unicode, one paced input each.
+        /// </summary>
+        public void Run(MacroRun run)
+        {
+            foreach (char c in Text ?? string.Empty)
+                run.Send(InputSender.Unicode(c, false), InputSender.Unicode(c, true));
+        }
     }
 
     public class ActionGroupAction : IMacroAction
@@ -103,6 +132,12 @@ namespace QuavoLin.Core.MacroActions
             clone.Actions = Actions?.Select(t => (IMacroAction)t?.Clone()).ToArray();
             return clone;
         }
+
+        public void Run(MacroRun run)
+        {
+            for (int i = 0; !run.IsStopped && (LoopCount == 0 ? i == 0 || !run.OneShot : i < LoopCount); i++)
+                run.Run(Actions ?? new IMacroAction[0]);
+        }
     }
 
     public class WaitForColorAction : IMacroAction
@@ -118,6 +153,17 @@ namespace QuavoLin.Core.MacroActions
         public EColorTriggerMethods ColorMatchMethod { get; set; }
 
         public object Clone() => MemberwiseClone();
+
+        public void Run(MacroRun run)
+        {
+            bool wanted = ColorMatchMethod == EColorTriggerMethods.ColorMatches;
+            while (!run.IsStopped)
+            {
+                Point pos = UseCursorPosition ? MacroRun.CursorPosition() : Pos;
+                if (Utilities.ColorMatches(MacroRun.ColorAt(pos.X, pos.Y), Color, ColorTolerance) == wanted) return;
+                run.Wait(10);
+            }
+        }
 
         public override string ToString() =>
             $"Wait until the color at {(UseCursorPosition ? "the cursor" : $"({Pos.X}, {Pos.Y})")} "
@@ -160,6 +206,22 @@ namespace QuavoLin.Core.MacroActions
         public int ImageNotFoundOption { get; set; }
 
         public object Clone() => MemberwiseClone();
+
+        public void Run(MacroRun run)
+        {
+            if (TargetCachedImage == null) return;
+            Point? found;
+            using (Bitmap area = MacroRun.Capture(new Rectangle(SearchAreaPosition.X, SearchAreaPosition.Y, SearchAreaSize.X, SearchAreaSize.Y)))
+                found = TargetCachedImage.FindIn(area, MatchTolerance, MatchThreshold);
+            if (found == null)
+            {
+                if (ImageNotFoundOption == 1) run.Stop();
+                return;
+            }
+            run.Send(InputSender.Move(SearchAreaPosition.X + found.Value.X + TargetCachedImage.Width / 2,
+                SearchAreaPosition.Y + found.Value.Y + TargetCachedImage.Height / 2, true));
+            if (ImageFoundOption == 1) run.SendKey(EKeyPressMethods.Press, null, up => InputSender.MouseKey(MouseKeys.MouseLeft, up, 0));
+        }
 
         public override string ToString() =>
             $"Find image in ({SearchAreaPosition.X}, {SearchAreaPosition.Y}) {SearchAreaSize.X}x{SearchAreaSize.Y}, then "

@@ -55,7 +55,7 @@ namespace QuavoLin.UI.CustomControls
 
             // Inside the action editor, grouping is hidden, and nine columns match the nine
             // buttons still visible.
-            if (mainWindow != null && mainWindow is ActionEditor)
+            if (mainWindow != null && mainWindow is ActionSelector)
             {
                 ctToGroup.Visibility = Visibility.Collapsed;
                 btnAddGroupAction.Visibility = Visibility.Collapsed;
@@ -68,10 +68,10 @@ namespace QuavoLin.UI.CustomControls
         {
             if (ItemListView.SelectedItem != null)
             {
-                ActionEditor actionEditor = new ActionEditor(ItemData[ItemListView.SelectedIndex]);
+                ActionSelector actionEditor = new ActionSelector(ItemData[ItemListView.SelectedIndex]);
                 if ((bool)actionEditor.ShowDialog())
                 {
-                    ItemData[ItemListView.SelectedIndex] = actionEditor.Macro;
+                    ItemData[ItemListView.SelectedIndex] = actionEditor.MacroAction;
                 }
             }
         }
@@ -190,7 +190,7 @@ namespace QuavoLin.UI.CustomControls
             {
                 for (int i = 0; i < macro.Length; i++)
                 {
-                    ItemData.Insert(ItemListView.SelectedIndex + ItemListView.SelectedItems.Count, macro[i]);
+                    ItemData.Insert(ItemListView.SelectedIndex + ItemListView.SelectedItems.Count + i, macro[i]);
                     ItemListView.ScrollIntoView(ItemListView.Items[ItemListView.SelectedIndex + ItemListView.SelectedItems.Count - 1]);
                     IsSaved = false;
                 }
@@ -212,58 +212,58 @@ namespace QuavoLin.UI.CustomControls
 
         private void ContextAddGroupAction(object sender, RoutedEventArgs e)
         {
-            var dialog = new ActionEditor(new ActionGroupAction());
+            var dialog = new ActionSelector(new ActionGroupAction());
 
             if (dialog.ShowDialog() == true)
-                if (dialog.Macro != null)
-                    ItemListAddItem(dialog.Macro);
+                if (dialog.MacroAction != null)
+                    ItemListAddItem(dialog.MacroAction);
         }
 
         private void ContextAddTextAction(object sender, RoutedEventArgs e)
         {
-            var dialog = new ActionEditor(new TextAction());
+            var dialog = new ActionSelector(new TextAction());
 
             if (dialog.ShowDialog() == true)
-                if (dialog.Macro != null)
-                    ItemListAddItem(dialog.Macro);
+                if (dialog.MacroAction != null)
+                    ItemListAddItem(dialog.MacroAction);
         }
 
         private void ContextAddWaitAction(object sender, RoutedEventArgs e)
         {
-            var dialog = new ActionEditor(new WaitAction());
+            var dialog = new ActionSelector(new WaitAction());
 
             if (dialog.ShowDialog() == true)
-                if (dialog.Macro != null)
-                    ItemListAddItem(dialog.Macro);
+                if (dialog.MacroAction != null)
+                    ItemListAddItem(dialog.MacroAction);
         }
 
         private void ContextAddMouseMoveAction(object sender, RoutedEventArgs e)
         {
-            var dialog = new ActionEditor(new MouseMoveAction());
+            var dialog = new ActionSelector(new MouseMoveAction());
 
             if (dialog.ShowDialog() == true)
-                if (dialog.Macro != null)
-                    ItemListAddItem(dialog.Macro);
+                if (dialog.MacroAction != null)
+                    ItemListAddItem(dialog.MacroAction);
         }
 
         private void ContextAddKeyAction(object sender, RoutedEventArgs e)
         {
-            var dialog = new ActionEditor(new KeyboardKeyAction());
+            var dialog = new ActionSelector(new KeyboardKeyAction());
 
             if (dialog.ShowDialog() == true)
-                if (dialog.Macro != null)
-                    ItemListAddItem(dialog.Macro);
+                if (dialog.MacroAction != null)
+                    ItemListAddItem(dialog.MacroAction);
         }
 
         private void ContextEditAction(object sender, RoutedEventArgs e)
         {
             if (ItemListView.SelectedItem != null)
             {
-                var dialog = new ActionEditor(ItemData[ItemListView.SelectedIndex]);
+                var dialog = new ActionSelector(ItemData[ItemListView.SelectedIndex]);
 
                 if (dialog.ShowDialog() == true)
                 {
-                    ItemData[ItemListView.SelectedIndex] = dialog.Macro;
+                    ItemData[ItemListView.SelectedIndex] = dialog.MacroAction;
                     IsSaved = false;
                     ItemListView.Items.Refresh();
                 }

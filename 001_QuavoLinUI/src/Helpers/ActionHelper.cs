@@ -57,6 +57,7 @@ namespace QuavoLin.UI.Helpers
                         listIndexesToSkip.Add(i);
                         continue;
                     }
+                    thisMAction2.Error = string.Empty;
                     int keyUpIndex = findNextActionKey(ref actions, thisMAction2, i);
                     if (keyUpIndex > -1) listIndexesToSkip.Add(keyUpIndex);
                     else

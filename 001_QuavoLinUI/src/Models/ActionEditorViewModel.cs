@@ -95,7 +95,7 @@ namespace QuavoLin.UI.Models
             get
             {
 
-                if (MouseKey == MouseKeys.NONE && KeyboardKey == KeyboardKeys.None) return "No Key Selected";
+                if (MouseKey == MouseKeys.None && KeyboardKey == KeyboardKeys.None) return "No Key Selected";
                 string text = string.Empty;
                 if (keyModifiers != null)
                 {
@@ -104,7 +104,7 @@ namespace QuavoLin.UI.Models
                         text += KeyModifiers[i].ToString() + " + ";
                     }
                 }
-                if (MouseKey != MouseKeys.NONE) text += MouseKey.ToString();
+                if (MouseKey != MouseKeys.None) text += MouseKey.ToString();
                 if (KeyboardKey != KeyboardKeys.None) text += KeyboardKey.ToString();
                 return text;
             }
@@ -177,7 +177,7 @@ namespace QuavoLin.UI.Models
                 case 1:
                     MouseKeyAction kbInput;
                     // Mouse+Keyboard
-                    if (MouseKey != MouseKeys.NONE)
+                    if (MouseKey != MouseKeys.None)
                     {
                         kbInput = new MouseKeyAction();
                         kbInput.KeyMethod = (EKeyPressMethods)KeyPressMethod;

@@ -23,6 +23,7 @@ namespace QuavoLin.UI.Models
         private bool loadLastMacroOnStart = false;
         private bool hideToTrayWhenMinimized = false;
         private bool precisionBoost = false;
+        private bool runAsAdmin = false;
         public bool IsListeningForRecordKey
         {
             get => isListeningForRecordKey;
@@ -161,6 +162,16 @@ namespace QuavoLin.UI.Models
             set
             {
                 precisionBoost = value;
+                OnPropertyChanged();
+            }
+        }
+
+        public bool RunAsAdmin
+        {
+            get => runAsAdmin;
+            set
+            {
+                runAsAdmin = value;
                 OnPropertyChanged();
             }
         }

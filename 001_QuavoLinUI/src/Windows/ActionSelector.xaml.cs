@@ -8,7 +8,6 @@ using System.Windows.Input;
 using QuavoLin.Core;
 using QuavoLin.Core.Abstracts;
 using QuavoLin.Core.Enums;
-using QuavoLin.Core.Histories;
 using QuavoLin.Core.MacroActions;
 using QuavoLin.CSInputs.Enums;
 using QuavoLin.CSInputs.ReadInput;

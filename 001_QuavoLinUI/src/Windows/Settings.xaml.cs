@@ -29,6 +29,13 @@ namespace QuavoLin.UI.Windows
 
             settingsToViewModel();
 
+            // Set checked event now
+            cbAssociateFiles.Checked += (object s, RoutedEventArgs e) =>
+            {
+                // Fail to associate
+                if (!IOHelper.AssociateQuavoLinProjects()) cbAssociateFiles.IsChecked = false;
+            };
+
             // Taken after settingsToViewModel so it holds the stored value, not the view model's
             // default.
             currentBoostSettings = model.PrecisionBoost;
@@ -60,13 +67,7 @@ namespace QuavoLin.UI.Windows
             model.PrecisionBoost = AppSettings.Settings.PrecisionBoost;
             model.RecordKeyModifiers = AppSettings.Settings.RecordKeyModifiers?.ToList();
             model.RecordKey = AppSettings.Settings.RecordKey;
-
-            // Set checked event now
-            cbAssociateFiles.Checked += (object s, RoutedEventArgs e) =>
-            {
-                // Fail to associate
-                if (!IOHelper.AssociateQuavoLinProjects()) cbAssociateFiles.IsChecked = false;
-            };
+            model.RunAsAdmin = AppSettings.Settings.RunAsAdmin;
         }
 
         /// <summary>
@@ -84,6 +85,7 @@ namespace QuavoLin.UI.Windows
             AppSettings.Settings.ActivationKey = model.ActivationKey;
             AppSettings.Settings.RecordKeyModifiers = model.RecordKeyModifiers?.ToArray();
             AppSettings.Settings.RecordKey = model.RecordKey;
+            AppSettings.Settings.RunAsAdmin = model.RunAsAdmin;
         }
 
         #region Events
@@ -182,7 +184,6 @@ namespace QuavoLin.UI.Windows
             // window afterwards keeps the defaults in memory, and they are only written to the
             // file on Save.
             AppSettings.Settings = new SettingsModel();
-            settingsToViewModel();
             settingsToViewModel();
         }
         #endregion

@@ -37,7 +37,7 @@ namespace QuavoLin.UI.Windows
 
         private void actionEditorClick(object sender, RoutedEventArgs e)
         {
-            new ActionEditor().Show();
+            new ActionSelector().Show();
         }
 
         private void macriWindowClick(object sender, RoutedEventArgs e)

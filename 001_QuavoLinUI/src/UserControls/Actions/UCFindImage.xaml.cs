@@ -6,7 +6,6 @@ using System.Windows.Interop;
 using System.Windows.Media.Imaging;
 using QuavoLin.Core;
 using QuavoLin.Core.Abstracts;
-using QuavoLin.Core.AppSettings;
 using QuavoLin.Core.Core.Helpers;
 using QuavoLin.Core.MacroActions;
 using QuavoLin.UI.CustomControls;
@@ -204,8 +203,8 @@ public partial class UCFindImage : MacroActionUIBase
         UIHelper.HideOtherWindows(true);
 
         AreaSelectWindow selectWindow = new AreaSelectWindow();
-        selectWindow.MaxWidth = Settings.SearchAreaSelectorMaxSize[0];
-        selectWindow.MaxHeight = Settings.SearchAreaSelectorMaxSize[1];
+        selectWindow.MaxWidth = AppSettings.Settings.SearchAreaSelectorMaxSize[0];
+        selectWindow.MaxHeight = AppSettings.Settings.SearchAreaSelectorMaxSize[1];
         selectWindow.SetPosition(SearchAreaPosition.X, SearchAreaPosition.Y);
         selectWindow.SetSize(SearchAreaSize.X, SearchAreaSize.Y);
 

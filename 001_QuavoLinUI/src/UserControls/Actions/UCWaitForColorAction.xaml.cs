@@ -110,6 +110,8 @@ namespace QuavoLin.UI.UserControls.Actions
             DataContext = this;
             InitializeComponent();
 
+            btnColorToleranceInfo.Click += (s, e) => MessageHelper.ShowColorToleranceInfoMessage();
+
             colorSelectPanel.MouseDown += (s, e) => {
                 selectColorTextVisible = !selectColorTextVisible;
                 if (selectColorTextVisible) // visible
