@@ -1,9 +1,11 @@
 using System;
+using System.Diagnostics;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using QuavoLin.Core;
 using QuavoLin.Core.Abstracts;
+using QuavoLin.Core.Enums;
 using QuavoLin.Core.MacroActions;
 using QuavoLin.CSInputs.Enums;
 using QuavoLin.CSInputs.ReadInput;
@@ -52,10 +54,15 @@ namespace QuavoLin.UI.Windows
             DataContext = model;
 
             AppSettings.InputListener.KeyboardInputs += KeyboardHookForColorAndPosition;
+            AppSettings.InputListener.KeyboardInputs += RecordKeyboardListener;
+            AppSettings.InputListener.MouseInputs += RecordMouseListener;
             Closed += (s, e) =>
             {
                 RemoveListeners();
                 AppSettings.InputListener.KeyboardInputs -= KeyboardHookForColorAndPosition;
+                AppSettings.InputListener.KeyboardInputs -= RecordKeyboardListener;
+                AppSettings.InputListener.MouseInputs -= RecordMouseListener;
+                model.IsRecording = false;
             };
         }
 
@@ -129,7 +136,91 @@ namespace QuavoLin.UI.Windows
 
         #endregion
 
+        #region Recording
+
+        /// <summary>
+        /// Time since the previous recorded input; stopped until the first one.
+        /// </summary>
+        private readonly Stopwatch recordTimer = new Stopwatch();
+
+        /// <summary>
+        /// Set while the record key that switched recording is held, so its key up is not
+        /// recorded either.
+        /// </summary>
+        private bool recordKeyHeld;
+
+        private void SetRecording(bool recording)
+        {
+            model.IsRecording = recording;
+            btnRecord.Content = recording ? "Stop Recording" : "Record";
+            recordTimer.Reset();
+        }
+
+        /// <summary>
+        /// The record key, on key down, switches recording from anywhere; other keys are recorded
+        /// while it is on.
+        /// </summary>
+        private void RecordKeyboardListener(KeyboardData data, ref ModifierKey modifierKey)
+        {
+            KeyboardKeys recordKey = AppSettings.Settings.RecordKey;
+            if (recordKey != KeyboardKeys.None && data.Key == recordKey)
+            {
+                if (data.Flags == KeyFlags.KeyDown && Utilities.ModifiersMatch(Utilities.GetEModifierKeys(ref modifierKey, recordKey), AppSettings.Settings.RecordKeyModifiers))
+                {
+                    recordKeyHeld = true;
+                    SetRecording(!model.IsRecording);
+                    return;
+                }
+                if (data.Flags == KeyFlags.KeyUp && recordKeyHeld)
+                {
+                    recordKeyHeld = false;
+                    return;
+                }
+            }
+
+            if (model.IsRecording)
+                Record(new KeyboardKeyAction { KeyboardKey = data.Key, KeyMethod = data.Flags == KeyFlags.KeyDown ? EKeyPressMethods.Down : EKeyPressMethods.Up });
+        }
+
+        /// <summary>
+        /// Mouse buttons are recorded at the cursor. The clicks on the record button that switch
+        /// recording are not.
+        /// </summary>
+        private void RecordMouseListener(MouseData data, ref ModifierKey modifierKey)
+        {
+            if (!model.IsRecording || btnRecord.IsMouseOver) return;
+
+            Record(new MouseKeyAction
+            {
+                MouseKey = data.Key,
+                KeyMethod = data.Flags == KeyFlags.KeyDown ? EKeyPressMethods.Down : EKeyPressMethods.Up,
+                MouseMoveMethod = MousePositioning.Absolute,
+                MousePos = NativeMethods.GetMousePosition()
+            });
+        }
+
+        /// <summary>
+        /// Appends the action after a wait for the time since the previous recorded input.
+        /// </summary>
+        private void Record(IMacroAction action)
+        {
+            if (recordTimer.IsRunning && recordTimer.ElapsedMilliseconds > 0)
+                lstActions.ItemData.Add(new WaitAction { SleepAmount = (int)recordTimer.ElapsedMilliseconds });
+            recordTimer.Restart();
+
+            lstActions.ItemData.Add(action);
+            lstActions.IsSaved = false;
+            lstActions.RefreshList();
+        }
+
+        #endregion
+
         #region Events
+
+        private void RecordClick(object sender, RoutedEventArgs e)
+        {
+            SetRecording(!model.IsRecording);
+        }
 
         private void TriggerTypeChanged(object sender, SelectionChangedEventArgs e)
         {

@@ -62,11 +62,11 @@ namespace QuavoLin.UI.Windows
             model.LoadLastMacroOnStart = AppSettings.Settings.LoadLastMacroOnStart;
             model.HideToTrayWhenMinimized = AppSettings.Settings.HideToTrayWhenMinimized;
             model.PlayOnOffAudio = AppSettings.Settings.PlayOnOffAudio;
-            model.ActivationKeyModifiers = AppSettings.Settings.ActivationKeyModifiers?.ToList();
             model.ActivationKey = AppSettings.Settings.ActivationKey;
+            model.ActivationKeyModifiers = AppSettings.Settings.ActivationKeyModifiers?.ToList();
             model.PrecisionBoost = AppSettings.Settings.PrecisionBoost;
-            model.RecordKeyModifiers = AppSettings.Settings.RecordKeyModifiers?.ToList();
             model.RecordKey = AppSettings.Settings.RecordKey;
+            model.RecordKeyModifiers = AppSettings.Settings.RecordKeyModifiers?.ToList();
             model.RunAsAdmin = AppSettings.Settings.RunAsAdmin;
         }
 
