@@ -23,10 +23,11 @@ namespace QuavoLin.Tests
         public void PairedDownAndUpAndPressesHaveNoError(bool mouse)
         {
             var down = Key(mouse, 1, EKeyPressMethods.Down);
-            // An error left from an earlier check is cleared once the pair is complete.
+            // Errors left from an earlier check are cleared once the pair is complete.
             if (down is MouseKeyAction m) m.Error = "stale"; else ((KeyboardKeyAction)down).Error = "stale";
             var press = Key(mouse, 2, EKeyPressMethods.Press);
             var up = Key(mouse, 1, EKeyPressMethods.Up);
+            if (up is MouseKeyAction mu) mu.Error = "stale"; else ((KeyboardKeyAction)up).Error = "stale";
 
             ActionHelper.GetInvalidActions(new[] { down, new WaitAction { SleepAmount = 10 }, press, up });
 

@@ -15,6 +15,9 @@ namespace QuavoLin.UI.Helpers
 
             for (int i = 0; i < actions.Length; i++)
             {
+                // Errors of an earlier check go; the pairs are checked again below.
+                if (actions[i] is KeyboardKeyAction kAction) kAction.Error = string.Empty;
+                if (actions[i] is MouseKeyAction mAction) mAction.Error = string.Empty;
                 if (listIndexesToSkip.Contains(i)) continue;
 
                 var thisAction = actions[i];
