@@ -297,7 +297,8 @@ namespace QuavoLin.UI.Windows
         }
 
         /// <summary>
-        /// Main is the program: closing it stops every macro and ends the app.
+        /// Main is the program: closing it stops every macro, and the app ends with its main
+        /// window (App sets ShutdownMode).
         /// </summary>
         private void MainClosed(object sender, EventArgs e)
         {
@@ -305,7 +306,6 @@ namespace QuavoLin.UI.Windows
             AppSettings.IsEnableChanged -= IsEnableChanged;
             AppSettings.InputListener.KeyboardInputs -= ActivationKeyListener;
             trayIcon?.Dispose();
-            Application.Current.Shutdown();
         }
 
         #endregion
