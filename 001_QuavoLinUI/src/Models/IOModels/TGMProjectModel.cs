@@ -70,7 +70,7 @@ namespace QuavoLin.UI.Models.IOModels
 
             foreach (Core.Abstracts.IMacroAction action in macro.MacroTrigger.MacroActions)
             {
-                macroActions.Add(new TGProjecAction(action));
+                if (action != null) macroActions.Add(new TGProjecAction(action));
             }
 
             Actions = macroActions.ToArray();
@@ -88,9 +88,25 @@ namespace QuavoLin.UI.Models.IOModels
         public string Pos { get; set; }
         public int MousePositioning { get; set; }
         public int WaitFor { get; set; }
+        public int WaitFor2 { get; set; }
+        public int UseRange { get; set; }
         public string Text { get; set; }
 
+        public string Color { get; set; }
+        public int UseCursorPosition { get; set; }
+        public int ColorTolerance { get; set; }
+        public int ColorMatchMethod { get; set; }
+
+        public string ImageBase64 { get; set; }
+        public string SearchAreaPosition { get; set; }
+        public string SearchAreaSize { get; set; }
+        public double MatchThreshold { get; set; }
+        public int MatchTolerance { get; set; }
+        public int ImageFoundOption { get; set; }
+        public int ImageNotFoundOption { get; set; }
+
         public int LoopCount { get; set; }
+        public string GroupName { get; set; }
         public TGProjecAction[] Actions { get; set; }
 
        public TGProjecAction()
@@ -133,14 +149,35 @@ namespace QuavoLin.UI.Models.IOModels
             if (action is WaitAction waitAction)
             {
                 WaitFor = waitAction.SleepAmount;
+                WaitFor2 = waitAction.SleepAmount2;
+                UseRange = System.Convert.ToInt32(waitAction.UseRange);
+            }
+            if (action is WaitForColorAction colorAction)
+            {
+                Color = $"{colorAction.Color.R};{colorAction.Color.G};{colorAction.Color.B}";
+                Pos = $"{colorAction.Pos.X};{colorAction.Pos.Y}";
+                UseCursorPosition = System.Convert.ToInt32(colorAction.UseCursorPosition);
+                ColorTolerance = colorAction.ColorTolerance;
+                ColorMatchMethod = (int)colorAction.ColorMatchMethod;
+            }
+            if (action is FindImageAction imageAction)
+            {
+                ImageBase64 = imageAction.ImageBase64;
+                SearchAreaPosition = $"{imageAction.SearchAreaPosition.X};{imageAction.SearchAreaPosition.Y}";
+                SearchAreaSize = $"{imageAction.SearchAreaSize.X};{imageAction.SearchAreaSize.Y}";
+                MatchThreshold = imageAction.MatchThreshold;
+                MatchTolerance = imageAction.MatchTolerance;
+                ImageFoundOption = imageAction.ImageFoundOption;
+                ImageNotFoundOption = imageAction.ImageNotFoundOption;
             }
             if (action is ActionGroupAction groupAction)
             {
                 LoopCount = groupAction.LoopCount;
+                GroupName = groupAction.GroupName;
                 List<TGProjecAction> actions = new List<TGProjecAction>();
                 for (int i = 0; i < groupAction.Actions.Length; i++)
                 {
-                    actions.Add( new TGProjecAction(groupAction.Actions[i]));
+                    if (groupAction.Actions[i] != null) actions.Add( new TGProjecAction(groupAction.Actions[i]));
                 }
 
                 Actions = actions.ToArray();
