@@ -48,7 +48,7 @@ namespace QuavoLin.Core.MacroActions
         {
             if (MouseMoveMethod == MousePositioning.Absolute || MousePos != Point.Empty)
                 run.Send(InputSender.Move(MousePos.X, MousePos.Y, MouseMoveMethod == MousePositioning.Absolute));
-            run.SendKey(KeyMethod, ModifierKeys, up => InputSender.MouseKey(MouseKey, up, ScrollAmount));
+            run.SendKey(KeyMethod, ModifierKeys, MouseKey, up => InputSender.MouseKey(MouseKey, up, ScrollAmount));
         }
     }
 
@@ -69,7 +69,7 @@ namespace QuavoLin.Core.MacroActions
             return clone;
         }
 
-        public void Run(MacroRun run) => run.SendKey(KeyMethod, ModifierKeys, up => new[] { InputSender.Key(KeyboardKey, up) });
+        public void Run(MacroRun run) => run.SendKey(KeyMethod, ModifierKeys, KeyboardKey, up => new[] { InputSender.Key(KeyboardKey, up) });
     }
 
     public class WaitAction : IMacroAction
@@ -212,7 +212,7 @@ namespace QuavoLin.Core.MacroActions
             if (TargetCachedImage == null) return;
             Point? found;
             using (Bitmap area = MacroRun.Capture(new Rectangle(SearchAreaPosition.X, SearchAreaPosition.Y, SearchAreaSize.X, SearchAreaSize.Y)))
-                found = TargetCachedImage.FindIn(area, MatchTolerance, MatchThreshold);
+                found = TargetCachedImage.FindIn(area, MatchTolerance, MatchThreshold, () => run.IsStopped);
             if (found == null)
             {
                 if (ImageNotFoundOption == 1) run.Stop();
@@ -220,7 +220,7 @@ namespace QuavoLin.Core.MacroActions
             }
             run.Send(InputSender.Move(SearchAreaPosition.X + found.Value.X + TargetCachedImage.Width / 2,
                 SearchAreaPosition.Y + found.Value.Y + TargetCachedImage.Height / 2, true));
-            if (ImageFoundOption == 1) run.SendKey(EKeyPressMethods.Press, null, up => InputSender.MouseKey(MouseKeys.MouseLeft, up, 0));
+            if (ImageFoundOption == 1) run.SendKey(EKeyPressMethods.Press, null, MouseKeys.MouseLeft, up => InputSender.MouseKey(MouseKeys.MouseLeft, up, 0));
         }
 
         public override string ToString() =>

@@ -29,6 +29,8 @@ namespace QuavoLin.Core.MacroActions
 
         private readonly CancellationTokenSource stop = new CancellationTokenSource();
         private long lastInput;
+        // The releases of what this run's Downs pressed and no Up has released yet, by key.
+        private readonly Dictionary<object, InputSender.INPUT[]> held = new Dictionary<object, InputSender.INPUT[]>();
 
         /// <summary>
         /// A one-shot run goes through the actions once; a group looping until the run stops then
@@ -69,35 +71,45 @@ namespace QuavoLin.Core.MacroActions
 
         /// <summary>
         /// Sends the inputs at once, after waiting out the InputLimit since the last send. A stopped
-        /// run sends nothing.
+        /// run sends nothing and returns false.
         /// </summary>
-        internal void Send(params InputSender.INPUT[] inputs)
+        internal bool Send(params InputSender.INPUT[] inputs)
         {
             int limit = AppSettings.Settings.InputLimit;
             if (limit > 0) WaitTicks(lastInput + Stopwatch.Frequency / limit - Stopwatch.GetTimestamp());
-            if (IsStopped) return;
+            if (IsStopped) return false;
             InputSender.Send(inputs);
             lastInput = Stopwatch.GetTimestamp();
+            return true;
+        }
+
+        /// <summary>
+        /// Sends the releases of what this run's Downs still hold, even when the run was stopped.
+        /// </summary>
+        internal void ReleaseHeld()
+        {
+            foreach (var ups in held.Values.Reverse()) InputSender.Send(ups);
+            held.Clear();
         }
 
         /// <summary>
         /// Sends a key's press, down or up, with its modifiers pressed before it and released after.
+        /// The id tells the key apart, pairing a Down with its Up.
         /// </summary>
-        internal void SendKey(EKeyPressMethods method, EModifierKeys[] modifiers, Func<bool, InputSender.INPUT[]> key)
+        internal void SendKey(EKeyPressMethods method, EModifierKeys[] modifiers, object id, Func<bool, InputSender.INPUT[]> key)
         {
             var mods = (modifiers ?? new EModifierKeys[0]).Select(t => modifierKeys[(int)t]).ToArray();
+            var ups = key(true).Concat(mods.Reverse().Select(t => InputSender.Key(t, true))).ToArray();
             var inputs = new List<InputSender.INPUT>();
             if (method != EKeyPressMethods.Up)
             {
                 inputs.AddRange(mods.Select(t => InputSender.Key(t, false)));
                 inputs.AddRange(key(false));
             }
-            if (method != EKeyPressMethods.Down)
-            {
-                inputs.AddRange(key(true));
-                inputs.AddRange(mods.Reverse().Select(t => InputSender.Key(t, true)));
-            }
-            Send(inputs.ToArray());
+            if (method != EKeyPressMethods.Down) inputs.AddRange(ups);
+            if (!Send(inputs.ToArray())) return;
+            if (method == EKeyPressMethods.Down) held[id] = ups;
+            else if (method == EKeyPressMethods.Up) held.Remove(id);
         }
 
         private void WaitTicks(long ticks)

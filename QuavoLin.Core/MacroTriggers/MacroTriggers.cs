@@ -65,8 +65,14 @@ namespace QuavoLin.Core.MacroTriggers
                         do current.Run(MacroActions.ToArray());
                         while (!oneShot && !current.IsStopped);
                     }
+                    catch (Exception)
+                    {
+                        // An action that fails, such as a screen capture while the workstation is
+                        // locked, ends only this run.
+                    }
                     finally
                     {
+                        current.ReleaseHeld();
                         lock (runLock)
                         {
                             run = null;

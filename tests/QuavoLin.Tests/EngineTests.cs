@@ -206,6 +206,53 @@ namespace QuavoLin.Tests
             Assert.Equal(expected, probe.Count);
         }
 
+        [Theory]
+        [InlineData(EKeyTriggerMethod.Hold)]
+        [InlineData(EKeyTriggerMethod.Press)]
+        public void ARunLetsGoOfWhatItsDownsPressedOnce(EKeyTriggerMethod method)
+        {
+            var sent = new List<uint>();
+            InputSender.Sender = inputs => { lock (sent) sent.AddRange(inputs.Select(t => t.U.mi.dwFlags)); return (uint)inputs.Length; };
+            Watch(new MouseTrigger(MouseKeys.MouseX1, method, null),
+                new MouseKeyAction { MouseKey = MouseKeys.MouseLeft, KeyMethod = EKeyPressMethods.Down },
+                new WaitAction { SleepAmount = 300 },
+                new MouseKeyAction { MouseKey = MouseKeys.MouseLeft, KeyMethod = EKeyPressMethods.Up });
+
+            AppSettings.InputListener.OnMouseInput(MouseKeys.MouseX1, KeyFlags.KeyDown, false);
+            Assert.True(Eventually(() => { lock (sent) return sent.Count == 1; }));
+            // Hold stops the run inside its wait, before the Up action; Press runs on to the end.
+            AppSettings.InputListener.OnMouseInput(MouseKeys.MouseX1, KeyFlags.KeyUp, false);
+
+            Assert.True(Eventually(() => States.Length == 2));
+            // MOUSEEVENTF_LEFTDOWN, MOUSEEVENTF_LEFTUP
+            lock (sent) Assert.Equal(new uint[] { 2, 4 }, sent);
+        }
+
+        [Fact]
+        public void AFailingActionEndsOnlyItsRun()
+        {
+            MacroRun.Capture = area => throw new System.Runtime.InteropServices.ExternalException("The workstation is locked.");
+            var image = new Bitmap(2, 2);
+            Watch(new KeyboardTrigger(KeyboardKeys.F6, EKeyTriggerMethod.Press, null),
+                probe, new FindImageAction { ImageBase64 = ImageHelper.BitmapToBase64(image), SearchAreaSize = new Point(9, 9) });
+
+            // The test host's legacy policy lets an unhandled exception end only its thread; .NET
+            // Framework still reports it here, Mono does not.
+            object unhandled = null;
+            UnhandledExceptionEventHandler handler = (s, e) => unhandled = e.ExceptionObject;
+            AppDomain.CurrentDomain.UnhandledException += handler;
+            Tap(KeyboardKeys.F6);
+            Assert.True(Eventually(() => States.Length == 2));
+            Tap(KeyboardKeys.F6);
+            Assert.True(Eventually(() => States.Length == 4));
+            Thread.Sleep(20);
+            AppDomain.CurrentDomain.UnhandledException -= handler;
+
+            Assert.Null(unhandled);
+            Assert.Equal(new[] { RunOnce, NotRunning, RunOnce, NotRunning }, States);
+            Assert.Equal(2, probe.Count);
+        }
+
         [Fact]
         public void WaitRangeDrawsBetweenItsBoundsAndWaitsThatLong()
         {
@@ -323,6 +370,14 @@ namespace QuavoLin.Tests
             // The copy at (2, 2) matches 50%, found only by the first case, which must still pick the
             // full match.
             Assert.Equal(found ? new Point(17, 9) : (Point?)null, place);
+        }
+
+        [Fact]
+        public void FindImageGivesUpWhenTheRunStops()
+        {
+            var run = new MacroRun(true);
+            run.Stop();
+            Assert.Null(new CachedImage(NoiseImage()).FindIn(Area(0, 0, 0), 0, 1, () => run.IsStopped));
         }
 
         [Theory]
