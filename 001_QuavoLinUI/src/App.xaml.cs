@@ -30,8 +30,9 @@ namespace QuavoLin.UI
 
             instanceMutex = new Mutex(false, "alnetix-TMACRO");
             bool owned;
-            // An abandoned mutex means the instance holding it has ended.
-            try { owned = instanceMutex.WaitOne(0); }
+            // An abandoned mutex means the instance holding it has ended. The wait lets an instance
+            // that is restarting this one (Precision Boost) end first.
+            try { owned = instanceMutex.WaitOne(TimeSpan.FromSeconds(5)); }
             catch (AbandonedMutexException) { owned = true; }
             if (!owned)
             {

@@ -100,7 +100,7 @@ namespace QuavoLin.Core.MacroActions
         public string ActionName => "Text";
         public EActionTypes ActionType => EActionTypes.Text;
 
-        public string Text { get; set; }
+        public string Text { get; set; } = string.Empty;
 
         public object Clone() => MemberwiseClone();
 

@@ -123,7 +123,7 @@ namespace QuavoLin.UI.CustomControls
             ItemData.Insert(destIndex, data);
             ItemData.RemoveAt(sourceIndex);
 
-            ItemListView.SelectedIndex = destIndex;
+            ItemListView.SelectedItem = data;
             IsSaved = false;
         }
 
@@ -432,7 +432,16 @@ namespace QuavoLin.UI.CustomControls
                 // ignoring case.
                 if (file.Extension.ToLower() == ".amc")
                 {
-                    var macros = Utilities.AMCToMacroAction(dialog.FileName);
+                    IMacroAction[] macros;
+                    try
+                    {
+                        macros = Utilities.AMCToMacroAction(dialog.FileName);
+                    }
+                    catch (Exception ex) when (ex is FormatException || ex is IOException || ex is UnauthorizedAccessException)
+                    {
+                        Messenger.New(ex.Message, "Warning", "OK");
+                        return;
+                    }
                     // Imported steps are always appended, whatever is selected.
                     foreach (IMacroAction m in macros) ItemData.Add(m);
                     IsSaved = false;

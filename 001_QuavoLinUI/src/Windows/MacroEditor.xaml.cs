@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Windows;
@@ -149,11 +150,23 @@ namespace QuavoLin.UI.Windows
         /// </summary>
         private bool recordKeyHeld;
 
+        /// <summary>
+        /// The keys and buttons whose Down was recorded and whose Up was not yet.
+        /// </summary>
+        private readonly HashSet<object> recordedDowns = new HashSet<object>();
+
+        private static readonly KeyboardKeys[] modifierKeys =
+        {
+            KeyboardKeys.Menu, KeyboardKeys.LMenu, KeyboardKeys.RMenu, KeyboardKeys.ControlKey, KeyboardKeys.LControlKey, KeyboardKeys.RControlKey,
+            KeyboardKeys.ShiftKey, KeyboardKeys.LShiftKey, KeyboardKeys.RShiftKey, KeyboardKeys.LWin, KeyboardKeys.RWin
+        };
+
         private void SetRecording(bool recording)
         {
             model.IsRecording = recording;
             btnRecord.Content = recording ? "Stop Recording" : "Record";
             recordTimer.Reset();
+            recordedDowns.Clear();
         }
 
         /// <summary>
@@ -168,6 +181,15 @@ namespace QuavoLin.UI.Windows
                 if (data.Flags == KeyFlags.KeyDown && Utilities.ModifiersMatch(Utilities.GetEModifierKeys(ref modifierKey, recordKey), AppSettings.Settings.RecordKeyModifiers))
                 {
                     recordKeyHeld = true;
+                    // The record key's modifiers, pressed just before it, are dropped with the waits
+                    // before them.
+                    var items = lstActions.ItemData;
+                    while (model.IsRecording && items.LastOrDefault() is KeyboardKeyAction last
+                        && last.KeyMethod == EKeyPressMethods.Down && modifierKeys.Contains(last.KeyboardKey))
+                    {
+                        items.RemoveAt(items.Count - 1);
+                        if (items.LastOrDefault() is WaitAction) items.RemoveAt(items.Count - 1);
+                    }
                     SetRecording(!model.IsRecording);
                     return;
                 }
@@ -179,7 +201,7 @@ namespace QuavoLin.UI.Windows
             }
 
             if (model.IsRecording)
-                Record(new KeyboardKeyAction { KeyboardKey = data.Key, KeyMethod = data.Flags == KeyFlags.KeyDown ? EKeyPressMethods.Down : EKeyPressMethods.Up });
+                Record(new KeyboardKeyAction { KeyboardKey = data.Key, KeyMethod = data.Flags == KeyFlags.KeyDown ? EKeyPressMethods.Down : EKeyPressMethods.Up }, data.Key, data.Flags);
         }
 
         /// <summary>
@@ -194,16 +216,22 @@ namespace QuavoLin.UI.Windows
             {
                 MouseKey = data.Key,
                 KeyMethod = data.Flags == KeyFlags.KeyDown ? EKeyPressMethods.Down : EKeyPressMethods.Up,
+                // One wheel notch; only the wheel keys use it.
+                ScrollAmount = 120,
                 MouseMoveMethod = MousePositioning.Absolute,
                 MousePos = NativeMethods.GetMousePosition()
-            });
+            }, data.Key, data.Flags);
         }
 
         /// <summary>
-        /// Appends the action after a wait for the time since the previous recorded input.
+        /// Appends the action after a wait for the time since the previous recorded input. An Up is
+        /// recorded only after its Down.
         /// </summary>
-        private void Record(IMacroAction action)
+        private void Record(IMacroAction action, object key, KeyFlags flags)
         {
+            if (flags == KeyFlags.KeyDown) recordedDowns.Add(key);
+            else if (!recordedDowns.Remove(key)) return;
+
             if (recordTimer.IsRunning && recordTimer.ElapsedMilliseconds > 0)
                 lstActions.ItemData.Add(new WaitAction { SleepAmount = (int)recordTimer.ElapsedMilliseconds });
             recordTimer.Restart();

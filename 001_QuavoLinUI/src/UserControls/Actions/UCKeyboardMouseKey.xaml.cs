@@ -362,6 +362,7 @@ namespace QuavoLin.UI.UserControls.Actions
                     MouseKey = MouseKey,
                     ModifierKeys = KeyModifiers?.ToArray(),
                     KeyMethod = (QuavoLin.Core.Enums.EKeyPressMethods)KeyPressMethod,
+                    ScrollAmount = ScrollAmount,
                     MouseMoveMethod = AlsoMoveMouse ? (QuavoLin.CSInputs.Enums.MousePositioning)MouseMoveMethod : QuavoLin.CSInputs.Enums.MousePositioning.Relative,
                     MousePos = AlsoMoveMouse ? new Point(MouseX, MouseY) : new Point(0, 0)
                 };
@@ -401,6 +402,7 @@ namespace QuavoLin.UI.UserControls.Actions
                 KeyboardKey = KeyboardKeys.None;
                 KeyModifiers = mouseKeyAction.ModifierKeys?.ToList();
                 KeyPressMethod = (int)mouseKeyAction.KeyMethod;
+                ScrollAmount = mouseKeyAction.ScrollAmount;
                 MouseMoveMethod = AlsoMoveMouse ? (int)mouseKeyAction.MouseMoveMethod : (int)MousePositioning.Absolute;
                 MouseX = mouseKeyAction.MousePos.X;
                 MouseY = mouseKeyAction.MousePos.Y;
