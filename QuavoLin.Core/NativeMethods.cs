@@ -30,6 +30,12 @@ namespace QuavoLin.Core
         [DllImport("gdi32.dll")]
         internal static extern uint GetPixel(IntPtr hdc, int x, int y);
 
+        [DllImport("gdi32.dll")]
+        public static extern bool DeleteObject(IntPtr hObject);
+
+        [DllImport("user32.dll")]
+        public static extern bool DestroyIcon(IntPtr hIcon);
+
         [DllImport("winmm.dll")]
         internal static extern uint timeBeginPeriod(uint uPeriod);
 

@@ -72,6 +72,7 @@ namespace QuavoLin.UI.CustomControls
                 if ((bool)actionEditor.ShowDialog())
                 {
                     ItemData[ItemListView.SelectedIndex] = actionEditor.MacroAction;
+                    IsSaved = false;
                 }
             }
         }
@@ -408,6 +409,7 @@ namespace QuavoLin.UI.CustomControls
                     // 1.
                     if ((macro.SleepAmount + dialog.Amount) > 0) macro.SleepAmount += dialog.Amount;
                     else macro.SleepAmount = 1;
+                    IsSaved = false;
                 }
 
                 ItemListView.Items.Refresh();

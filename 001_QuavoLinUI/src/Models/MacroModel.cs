@@ -82,6 +82,7 @@ namespace QuavoLin.UI.Models
             get { return macroTrigger; }
             set 
             { 
+                if (macroTrigger != null) macroTrigger.OnRunStatusChanged -= MacroRunSttateChanged;
                 macroTrigger = value;
                 MacroTriggerSet();
                 OnPropertyChanged(); 
@@ -245,7 +246,8 @@ namespace QuavoLin.UI.Models
 
         public void Dispose()
         {
-            if(macroTrigger != null) macroTrigger.Dispose();
+            if (macroTrigger == null) return;
+            macroTrigger.Dispose();
             IsEnable = false;
         }
         #endregion

@@ -54,6 +54,7 @@ public partial class ActionSelector : TGWindow
 
         lstActions.SelectionChanged += LstActions_SelectionChanged;
         AppSettings.InputListener.KeyboardInputs += KeyboardHookForColorAndPosition;
+        Closed += (s, e) => AppSettings.InputListener.KeyboardInputs -= KeyboardHookForColorAndPosition;
 
         var uiAction = lstActions.Items.Cast<MacroActionUIBase>()
             .FirstOrDefault(i => i.ActionType == action.GetType()

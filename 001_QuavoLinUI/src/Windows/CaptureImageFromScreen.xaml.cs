@@ -37,7 +37,8 @@ public partial class CaptureImageFromScreen : Window
         {
             tpCenter.IsOpen = false;
             await Task.Delay(200);
-            DialogResult = true;
+            // Escape may have closed the window during the delay.
+            if (DialogResult == null) DialogResult = true;
         }
     }
 

@@ -45,6 +45,8 @@ namespace QuavoLin.UI.Windows
             DataContext = model;
 
            btnHelp.Click += BtnHelp_Click;
+            // A capture still waiting for its key ends with the window.
+            Closed += (s, e) => RemoveListeners();
         }
 
         private void BtnHelp_Click(object sender, System.Windows.RoutedEventArgs e)

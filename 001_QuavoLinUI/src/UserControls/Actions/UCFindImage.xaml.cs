@@ -131,7 +131,7 @@ public partial class UCFindImage : MacroActionUIBase
         SearchAreaPosition = customAction.SearchAreaPosition;
         SearchAreaSize = customAction.SearchAreaSize;
 
-        MatchThreshold = (int)(customAction.MatchThreshold * 100);
+        MatchThreshold = (int)Math.Round(customAction.MatchThreshold * 100);
         MatchTolerance = customAction.MatchTolerance;
         ImageFoundOption = customAction.ImageFoundOption;
         ImageNotFoundOption = customAction.ImageNotFoundOption;
@@ -155,6 +155,7 @@ public partial class UCFindImage : MacroActionUIBase
         // Convert bitmap image to WPF BitmapSource to display in Image control
         nint hBitmap = bitmap.GetHbitmap(); // get handle (pointer) of the bitmap image
         BitmapSource bitmapSource = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+        NativeMethods.DeleteObject(hBitmap);
 
         imgObjectPreview.Width = 100;
         imgObjectPreview.Height = 100;
@@ -186,6 +187,7 @@ public partial class UCFindImage : MacroActionUIBase
         if (targetImage.Width > 100 || targetImage.Height > 100)
         {
             Messenger.New("Please select an image smaller than 100x100 pixels.", "Image Too Large", "OK");
+            targetImage.Dispose();
             return;
         }
 

@@ -200,6 +200,7 @@ namespace QuavoLin.UI.UserControls.Actions
             cbManuelKey.DisplayMemberPath = "Key";
             cbManuelKey.SelectedValuePath = "Value";
             cbManuelKey.SelectedIndex = 0;
+            Unloaded += (s, e) => RemoveListeners();
         }
 
         public override void CursorPositionReceived(Point position)
@@ -224,6 +225,8 @@ namespace QuavoLin.UI.UserControls.Actions
                 AppSettings.InputListener.KeyboardInputs += keyboardInputListener;
                 AppSettings.InputListener.MouseInputs += mouseInputListener;
             }
+            else
+                RemoveListeners();
         }
 
         private void mouseInputListener(MouseData data, ref ModifierKey modifierKey)
