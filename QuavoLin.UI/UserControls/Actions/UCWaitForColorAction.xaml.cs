@@ -17,12 +17,12 @@ namespace QuavoLin.UI.UserControls.Actions
     /// <summary>
     /// Interaction logic for UCWaitForColorAction.xaml
     /// </summary>
-    public partial class WaitForColorAction : MacroActionUIBase
+    public partial class UCWaitForColorAction : MacroActionUIBase
     {
         private Regex regex = new Regex("[^0-9-]+|(?<!^)-+");
         private bool selectColorTextVisible = false;
 
-        public override Type ActionType => typeof(QuavoLin.Core.MacroActions.WaitForColorAction);
+        public override Type ActionType => typeof(WaitForColorAction);
 
         private string colorString= "#FF0000";
         public string ColorString
@@ -105,7 +105,7 @@ namespace QuavoLin.UI.UserControls.Actions
         public override string ActionIcon => "/Images/Actions/wait_48.png";
         public override string ActionDescription => "Waits until a specific pixel on the screen becomes the desired color or a color different from the specified one.";
 
-        public WaitForColorAction()
+        public UCWaitForColorAction()
         {
             DataContext = this;
             InitializeComponent();
@@ -176,7 +176,7 @@ namespace QuavoLin.UI.UserControls.Actions
 
         public override IMacroAction SaveAction()
         {
-            return new QuavoLin.Core.MacroActions.WaitForColorAction()
+            return new WaitForColorAction()
             {
                 UseCursorPosition = UseCursorPosition,
                 ColorTolerance = (ColorTolerance >= 1 && ColorTolerance <= 10) ? ColorTolerance : 5,
@@ -188,7 +188,7 @@ namespace QuavoLin.UI.UserControls.Actions
 
         public override void LoadAction(IMacroAction action)
         {
-            if (action is QuavoLin.Core.MacroActions.WaitForColorAction loadAction)
+            if (action is WaitForColorAction loadAction)
             {
                 ColorString = loadAction.ColorString;
                 UseCursorPosition = loadAction.UseCursorPosition;
