@@ -12,18 +12,18 @@ namespace QuavoLin.UI.Helpers
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            if (value is double param && parameter is string valueStr)
+            if (value is double number && parameter is string offsetText)
             {
-                if (valueStr.StartsWith("%"))
+                if (offsetText.StartsWith("%"))
                 {
-                    if (double.TryParse(valueStr.Replace("%", ""), out var percentOffset))
+                    if (double.TryParse(offsetText.Replace("%", ""), out var percentOffset))
                     {
-                        return param - (param * (percentOffset / 100.0));
+                        return number - (number * (percentOffset / 100.0));
                     }
                 }
-                else if (double.TryParse(valueStr, out var offset))
+                else if (double.TryParse(offsetText, out var offset))
                 {
-                    return param + offset;
+                    return number + offset;
                 }
             }
 

@@ -159,10 +159,10 @@ namespace QuavoLin.UI.Models
             }
             else if (macro.MacroTrigger.GetType() == typeof(MouseTrigger))
             {
-                MouseTrigger keyTrigger = (MouseTrigger)macro.MacroTrigger;
-                MouseKey = keyTrigger.TriggerKey;
-                KeyModifiers = keyTrigger.ModifierKeys?.ToList();
-                TriggerMethod = triggerMethodEnumToUI((int)keyTrigger.Method);
+                MouseTrigger mouseTrigger = (MouseTrigger)macro.MacroTrigger;
+                MouseKey = mouseTrigger.TriggerKey;
+                KeyModifiers = mouseTrigger.ModifierKeys?.ToList();
+                TriggerMethod = triggerMethodEnumToUI((int)mouseTrigger.Method);
             }
             else if(macro.MacroTrigger.GetType() == typeof(ColorTrigger))
             {

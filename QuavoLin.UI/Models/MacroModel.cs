@@ -82,7 +82,7 @@ namespace QuavoLin.UI.Models
             get { return macroTrigger; }
             set 
             { 
-                if (macroTrigger != null) macroTrigger.OnRunStatusChanged -= MacroRunSttateChanged;
+                if (macroTrigger != null) macroTrigger.OnRunStatusChanged -= MacroRunStateChanged;
                 macroTrigger = value;
                 MacroTriggerSet();
                 OnPropertyChanged(); 
@@ -110,11 +110,11 @@ namespace QuavoLin.UI.Models
         {
             IsRunning = MacroTrigger.RunState != ETriggerRunState.NotRunning;
 
-            macroTrigger.OnRunStatusChanged -= MacroRunSttateChanged;
-            macroTrigger.OnRunStatusChanged += MacroRunSttateChanged;
+            macroTrigger.OnRunStatusChanged -= MacroRunStateChanged;
+            macroTrigger.OnRunStatusChanged += MacroRunStateChanged;
         }
 
-        private  void MacroRunSttateChanged(ETriggerRunState state)
+        private  void MacroRunStateChanged(ETriggerRunState state)
         {
             IsRunning = state != ETriggerRunState.NotRunning;
 

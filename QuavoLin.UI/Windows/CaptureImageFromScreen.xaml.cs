@@ -26,10 +26,10 @@ public partial class CaptureImageFromScreen : Window
             tpCenter.IsOpen = false;
         };
 
-        KeyDown += AreaSelectWindow_KeyDown;
+        KeyDown += CaptureImageFromScreen_KeyDown;
     }
 
-    private async void AreaSelectWindow_KeyDown(object sender, KeyEventArgs e)
+    private async void CaptureImageFromScreen_KeyDown(object sender, KeyEventArgs e)
     {
         if (e.Key == Key.Escape) DialogResult = false;
 

@@ -40,7 +40,7 @@ namespace QuavoLin.UI.Windows
             new ActionSelector().Show();
         }
 
-        private void macriWindowClick(object sender, RoutedEventArgs e)
+        private void mainWindowClick(object sender, RoutedEventArgs e)
         {
             new Main().Show();
         }

@@ -43,14 +43,14 @@ namespace QuavoLin.UI.UserControls.Actions
             }
         }
 
-        private KeyboardKeys keyboardKeys;
+        private KeyboardKeys keyboardKey;
 
         public KeyboardKeys KeyboardKey
         {
-            get { return keyboardKeys; }
+            get { return keyboardKey; }
             set
             {
-                keyboardKeys = value;
+                keyboardKey = value;
                 OnPropertyChanged(nameof(KeyString));
             }
         }

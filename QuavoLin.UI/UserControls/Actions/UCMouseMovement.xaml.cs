@@ -149,11 +149,11 @@ namespace QuavoLin.UI.UserControls.Actions
 
         public override void LoadAction(IMacroAction action)
         {
-            if (action is MouseMoveAction mouseKeyAction)
+            if (action is MouseMoveAction mouseMoveAction)
             {
-                MouseMoveMethod = (int)mouseKeyAction.MouseMoveMethod;
-                MouseX = mouseKeyAction.MousePos.X;
-                MouseY = mouseKeyAction.MousePos.Y;
+                MouseMoveMethod = (int)mouseMoveAction.MouseMoveMethod;
+                MouseX = mouseMoveAction.MousePos.X;
+                MouseY = mouseMoveAction.MousePos.Y;
             }
         }
     }
