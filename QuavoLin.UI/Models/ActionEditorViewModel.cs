@@ -265,7 +265,7 @@ namespace QuavoLin.UI.Models
                     if (mouseKey.MouseMoveMethod == MousePositioning.Relative && mouseKey.MousePos.X == 0 && mouseKey.MousePos.Y == 0)
                     {
                         AlsoMoveMouse = false;
-                        MouseMoveMethod = 1;
+                        MouseMoveMethod = (int)MousePositioning.Relative;
                         MouseX = 0;
                         MouseY = 0;
                         break;

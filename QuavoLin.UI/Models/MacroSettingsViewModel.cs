@@ -55,7 +55,7 @@ namespace QuavoLin.UI.Models
                             finalString += EnableKeyModifiers[i].ToString() + " + ";
                         }
                     }
-                    if (EnableKey != 0) finalString += EnableKey.ToString();
+                    if (EnableKey != KeyboardKeys.None) finalString += EnableKey.ToString();
                     return finalString;
                 }
             }

@@ -129,7 +129,7 @@ namespace QuavoLin.UI.Windows
         {
             if (data.Flags != CSInputs.Enums.KeyFlags.KeyUp) return;
             RemoveListeners();
-            var modifiers = Utilities.GetEModifierKeys(ref modifierKey, 0);
+            var modifiers = Utilities.GetEModifierKeys(ref modifierKey, CSInputs.Enums.KeyboardKeys.None);
 
             if (model.IsListeningForRecordKey)
             {
