@@ -283,8 +283,6 @@ namespace QuavoLin.UI.CustomControls
                 // Copies go in after the selection and replace it as the selected rows.
                 ItemListAddItem(selectedItems.Select(t => (IMacroAction)t.Clone()).ToArray());
 
-                selectedItems = null;
-
                 IsSaved = false;
                 ItemListView.Items.Refresh();
             }
@@ -308,7 +306,6 @@ namespace QuavoLin.UI.CustomControls
                     itemData.Remove(selectedItems[i]);
                 }
 
-                selectedItems = null;
                 IsSaved = false;
                 ItemListView.Items.Refresh();
             }
@@ -498,7 +495,6 @@ namespace QuavoLin.UI.CustomControls
                 newActionGroup.GroupName = "New group";
                 ItemListAddItem(newActionGroup);
 
-                selectedItems = null;
                 IsSaved = false;
                 ItemListView.Items.Refresh();
             }

@@ -107,7 +107,7 @@ public partial class UCFindImage : MacroActionUIBase
         newAction.ImageBase64 = ImageHelper.BitmapToBase64(TargetImage);
         newAction.SearchAreaPosition = SearchAreaPosition;
         newAction.SearchAreaSize = SearchAreaSize;
-        newAction.MatchThreshold = (double)MatchThreshold / 100;
+        newAction.MatchThreshold = MatchThreshold / 100;
         newAction.MatchTolerance = (byte)MatchTolerance;
         newAction.ImageNotFoundOption = ImageNotFoundOption;
         newAction.ImageFoundOption = ImageFoundOption;
