@@ -279,7 +279,6 @@ public static class Startup
     // A startup launch skips the elevation request.
     public static void RunAsAdmin()
     {
-        // Startup launches return before the elevation request.
         if (IsStartupLaunch) return;
         Assembly tgm = Assembly.GetEntryAssembly();
         Type ioHelper = tgm.GetType("QuavoLin.UI.Helpers.IOHelper");
