@@ -51,11 +51,11 @@ namespace QuavoLin.UI.CustomControls
 
         private void control_loaded(object sender, RoutedEventArgs e)
         {
-            var mainWindow = Window.GetWindow(this);
+            var parentWindow = Window.GetWindow(this);
 
             // Inside the action editor, grouping is hidden, and nine columns match the nine
             // buttons still visible.
-            if (mainWindow != null && mainWindow is ActionSelector)
+            if (parentWindow != null && parentWindow is ActionSelector)
             {
                 ctToGroup.Visibility = Visibility.Collapsed;
                 btnAddGroupAction.Visibility = Visibility.Collapsed;
@@ -84,9 +84,9 @@ namespace QuavoLin.UI.CustomControls
 
         private void UpdateContextMenuItems()
         {
-            var mainWindow = Helpers.UIHelper.FindParent<Window>(this);
+            var parentWindow = Helpers.UIHelper.FindParent<Window>(this);
 
-            if (mainWindow != null && mainWindow.Owner.GetType() == typeof(MacroEditor))
+            if (parentWindow != null && parentWindow.Owner.GetType() == typeof(MacroEditor))
                 btnAddGroupAction.Visibility = Visibility.Collapsed;
             else
                 btnAddGroupAction.Visibility = Visibility.Visible;

@@ -175,27 +175,27 @@ namespace QuavoLin.UI.Models
 
                 // Mouse+Keyboard
                 case 1:
-                    MouseKeyAction kbInput;
+                    MouseKeyAction mouseInput;
                     // Mouse+Keyboard
                     if (MouseKey != MouseKeys.None)
                     {
-                        kbInput = new MouseKeyAction();
-                        kbInput.KeyMethod = (EKeyPressMethods)KeyPressMethod;
-                        kbInput.MouseKey = MouseKey;
-                        kbInput.ModifierKeys = KeyModifiers?.ToArray();
-                        kbInput.ScrollAmount = ScrollAmount;
+                        mouseInput = new MouseKeyAction();
+                        mouseInput.KeyMethod = (EKeyPressMethods)KeyPressMethod;
+                        mouseInput.MouseKey = MouseKey;
+                        mouseInput.ModifierKeys = KeyModifiers?.ToArray();
+                        mouseInput.ScrollAmount = ScrollAmount;
                         if (AlsoMoveMouse)
                         {
-                            kbInput.MouseMoveMethod = (MousePositioning)MouseMoveMethod;
-                            kbInput.MousePos = new Point(MouseX, MouseY);
-                            return kbInput;
+                            mouseInput.MouseMoveMethod = (MousePositioning)MouseMoveMethod;
+                            mouseInput.MousePos = new Point(MouseX, MouseY);
+                            return mouseInput;
                         }
                         // A relative move of (0, 0) stands for "no movement". MacroActionToModel
                         // reads exactly this back as AlsoMoveMouse false, so a relative (0, 0)
                         // saved with AlsoMoveMouse on reopens with it off.
-                        kbInput.MouseMoveMethod = MousePositioning.Relative;
-                        kbInput.MousePos = new Point(0, 0);
-                        return kbInput;
+                        mouseInput.MouseMoveMethod = MousePositioning.Relative;
+                        mouseInput.MousePos = new Point(0, 0);
+                        return mouseInput;
                     }
                     // Keyboard only
                     else if (KeyboardKey != KeyboardKeys.None)
@@ -279,13 +279,13 @@ namespace QuavoLin.UI.Models
                         break;
                     }
                 // Keyboard Key
-                case KeyboardKeyAction keyKey:
+                case KeyboardKeyAction keyboardKey:
                     InputType = 1;
                     AlsoMoveMouse = false;
-                    KeyboardKey = keyKey.KeyboardKey;
+                    KeyboardKey = keyboardKey.KeyboardKey;
                     // Assigned after KeyboardKey for the same KeyString refresh.
-                    KeyModifiers = keyKey.ModifierKeys?.ToList();
-                    KeyPressMethod = (int)keyKey.KeyMethod;
+                    KeyModifiers = keyboardKey.ModifierKeys?.ToList();
+                    KeyPressMethod = (int)keyboardKey.KeyMethod;
                     break;
 
                 // Wait Action
